@@ -150,7 +150,6 @@ namespace UnityEngine {
 		public Vector3 lossyScale => p == null ? localScale : Mul(p.lossyScale, localScale);
 		internal float angle => (p?.angle ?? 0) + localAngle;
 		public Quaternion rotation {
-			get => Quaternion.Euler(0, 0, angle);
 			set => localAngle = value.eulerAngles.z - (p?.angle ?? 0);
 		}
 		public void Rotate(float x, float y, float z) => localAngle = (localAngle + z) % 360;
