@@ -380,9 +380,11 @@ public class Controller : MonoBehaviour {
 		else{
 			if(fm.points2.pitch < 1.2f){
 				
-				// The bar can still be full if the delayed ResetCoinFill has not run yet.
+				// The bar can still be full if the delayed ResetCoinFill has not run yet: cancel it, so it
+				// does not empty the new fill.
 				if(coinsCounter.fillAmount == 1)
 				{	
+					CancelInvoke("ResetCoinFill");
 					coinsCounter.fillAmount = 0;
 				}
 				fm.playSound(fm.points2);
