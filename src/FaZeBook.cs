@@ -23,7 +23,7 @@ public class FaZeBook : MonoBehaviour {
 
     void OnInitComplete()
     {
-        string score_info = string.Format("OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'", FB.IsLoggedIn, FB.IsInitialized);
+        string initInfo = string.Format("OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'", FB.IsLoggedIn, FB.IsInitialized);
     }
 
     /// <summary>
@@ -45,9 +45,7 @@ public class FaZeBook : MonoBehaviour {
     {
         FileManager.Instance.playSound(FileManager.Instance.tap);
 
-        string message = string.Empty;
-
-        message = topMessage + FileManager.Instance.highscore.ToString() + "!";
+        string message = topMessage + FileManager.Instance.highscore.ToString() + "!";
 
         print(message);
 
